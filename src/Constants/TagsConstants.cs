@@ -1,0 +1,7 @@
+namespace Constants
+{
+    public class TagsConstants
+    {
+        public const string PlayerTag = "Player";
+    }
+}

@@ -1,0 +1,11 @@
+namespace Enums
+{
+    public enum AuthenticationState
+    {
+        NotAuthenticated,
+        Authenticating,
+        Authenticated,
+        Error,
+        Timeout
+    }
+}

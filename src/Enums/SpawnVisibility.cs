@@ -1,0 +1,7 @@
+namespace Enums
+{
+    public enum SpawnVisibility
+    {
+        Global, OwnerOnly, HostOnly, LocalOnly
+    }
+}
