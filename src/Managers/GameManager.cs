@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using Models;
 using Player;
 using ScriptableObjects.Events;
-using ScriptableObjects.RPC;
 using Unity.Netcode;
 using Unity.Services.Authentication;
 using UnityEngine;
@@ -163,7 +162,7 @@ namespace Managers
 
         /// <summary>
         /// Four one-second steps, four seconds in all. When no HUD has been found yet, only the
-        /// timing and the final deactivation take effect.
+        /// timing takes effect.
         /// </summary>
         private IEnumerator WaitForRespawn()
         {
@@ -175,8 +174,6 @@ namespace Managers
             yield return new WaitForSeconds(1f);
             _hud?.SetPlayerCountdownText("1");
             yield return new WaitForSeconds(1f);
-            // Deactivates the GameObject this manager is on.
-            gameObject.SetActive(false);
         }
 
         private int CountPlayersRoleInTeam(PlayerRole role, GameTeam team)

@@ -5,7 +5,6 @@ using Unity.Netcode;
 using UnityEngine;
 using Flag;
 using Managers;
-using Network.Server;
 
 namespace Player
 {

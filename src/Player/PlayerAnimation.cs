@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Managers;
-using PlayerScripts;
 using Unity.Netcode;
 using UnityEngine;
 

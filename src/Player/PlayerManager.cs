@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using Enums;
 using Infrastructure;
 using Managers;
@@ -56,6 +57,7 @@ namespace Player
             if (!IsOwner) return;
             base.OnNetworkSpawn();
             
+            _playerMovement = GetComponent<PlayerMovement>();
             OnPlayerRespawn.OnEventRaised += GameStartingAfterRespawn;
             NetworkObjectSpawner.Instance.OnObjectSpawned += GetSpawnedObjects;
             OnGameStart.OnEventRaised += GameStarting;
@@ -71,6 +73,15 @@ namespace Player
             // so a scene without a GameManager throws there.
             _gameManager = FindFirstObjectByType<GameManager>();
 
+        }
+
+        public override void OnNetworkDespawn()
+        {
+            OnPlayerRespawn.OnEventRaised -= GameStartingAfterRespawn;
+            NetworkObjectSpawner.Instance.OnObjectSpawned -= GetSpawnedObjects;
+            OnGameStart.OnEventRaised -= GameStarting;
+            OnPlayerDeath.OnEventRaised -= PlayerDeath;
+            base.OnNetworkDespawn();
         }
 
         
@@ -91,8 +102,8 @@ namespace Player
                  if(_hud == null) _hud = NetworkObjectSpawner.Instance.RequestSpawnLocal("HUD").GetComponent<HUD>();
            
              Debug.Log("Starting Player Manager: Client Id: " + NetworkManager.Singleton.LocalClientId);
-            _playerMovement = GetComponent<PlayerMovement>();
             _playerCamera.SetActive(true);
+            _hud?.SetLobbyIdText(MultiplayerService.Instance.Sessions.Values.FirstOrDefault()?.Code);
             
             playerHealth.SetMaxPlayerHealth(maxHealth);
             _hud?.SetMaxHealthBar(maxHealth);
@@ -154,8 +165,6 @@ namespace Player
             yield return new WaitForSeconds(1);
             _hud?.HidePlayerCountdownText();
             
-            // Assumes Start has already cached the movement component; if GameStarting fires
-            // before Start, this reference is still null.
             _playerMovement.enabled = true;
         }
         

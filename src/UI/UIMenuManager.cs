@@ -1,6 +1,5 @@
 using System;
 using Network.Host;
-using Network.Server;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;

@@ -1,0 +1,187 @@
+using System.Linq;
+using Enums;
+using Example;
+using Infrastructure;
+using Managers;
+using Player;
+using Unity.Netcode;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Tests
+{
+    public class PlayTests
+    {
+        [Fact]
+        public void KeysMoveAndTurnThePlayerWithTheirAnimationsAndSounds()
+        {
+            Match.Started();
+            var player = Match.Host;
+            var animator = player.GetComponent<Animator>();
+            InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
+            EngineLoop.Run(1f);
+            Assert.Equal("(12.00, 1.50, -9.00)", player.transform.position.ToString());
+            Assert.True(animator.GetBool("Walk") && Sound("Walk"));
+            InputSystem.Press("Player", "Sprint");
+            EngineLoop.Run(1f);
+            Assert.Equal("(12.00, 1.50, -3.00)", player.transform.position.ToString());
+            Assert.True(animator.GetBool("Run") && Sound("Run") && !animator.GetBool("Walk"));
+            InputSystem.Release("Player", "Move");
+            InputSystem.Press("Player", "Look", new Vector2(90f, 0f));
+            EngineLoop.Run(1f);
+            Assert.Equal("(1.00, 0.00, 0.00)", player.transform.forward.ToString());
+            Assert.True(animator.GetBool("Idle") && !animator.GetBool("Run"));
+            InputSystem.Press("Player", "Jump");
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Jump"));
+            EngineLoop.Run(1f);
+            InputSystem.Press("Player", "Attack");
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("HeavyAttack") && Sound("Attack"));
+        }
+
+        [Fact]
+        public void KeysDoNothingBeforeTheMatchStarts()
+        {
+            Match.Hosted();
+            InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
+            EngineLoop.Run(1f);
+            Assert.Equal("(12.00, 1.50, -12.00)", Match.Host.transform.position.ToString());
+        }
+
+        [Fact]
+        public void HammerHitsLowerTheHealthBarUntilDeathAndThePlayerRespawnsAndPlaysAgain()
+        {
+            Match.Started();
+            for (var death = 0; death < 2; death++)
+            {
+                var player = Match.Host;
+                var hammer = GameWorld.PlayerOf(2).transform.Find("Hammer").gameObject;
+                GameWorld.Touch(hammer, player.gameObject);
+                Assert.Equal(75, Match.Bar("HealthPlayerSlider"));
+                for (var hit = 0; hit < 3; hit++) GameWorld.Touch(hammer, player.gameObject);
+                EngineLoop.Run(0.1f);
+                Assert.True(player == null);
+                Assert.Equal(100, Match.Bar("HealthPlayerSlider"));
+                Assert.Equal((PlayerRole.KNIGHT, "(12.00, 1.50, -12.00)"), (Match.Host.PlayerRole, Match.Host.transform.position.ToString()));
+                EngineLoop.Run(6.1f);
+                Assert.True(Match.Host.GetComponent<PlayerMovement>().enabled);
+            }
+            Assert.Equal(4, GameWorld.GameManager.GetPlayersInLobby().Count);
+        }
+
+        [Fact]
+        public void APlayersOwnHammerDoesNotHurtIt()
+        {
+            Match.Started();
+            var player = Match.Host.gameObject;
+            GameWorld.Touch(player.transform.Find("Hammer").gameObject, player);
+            Assert.Equal(100, Match.Bar("HealthPlayerSlider"));
+        }
+
+        [Fact]
+        public void AKnightsMaskShowsTheOpponentsWhileItIsOn()
+        {
+            Match.Started();
+            Assert.Empty(Opponents());
+            InputSystem.Press("Player", "Interact");
+            Assert.Equal(new[] { "KnightBody2", "KnightHead2", "PriestBody2", "PriestHead2" }, Opponents());
+            EngineLoop.Run(2f);
+            InputSystem.Press("Player", "Interact");
+            Assert.Empty(Opponents());
+            Assert.Equal(27, Match.Bar("MaskHealth"));
+        }
+
+        [Fact]
+        public void TheMaskDrainsToBrokenAndHealsBackOnThePlatform()
+        {
+            var world = Match.Started();
+            var broken = 0;
+            var restored = 0;
+            world.OnMaskBroken.OnEventRaised += () => broken++;
+            world.OnMaskRestored.OnEventRaised += () => restored++;
+            InputSystem.Press("Player", "Interact");
+            EngineLoop.Run(30f);
+            Assert.Equal(0, Match.Bar("MaskHealth"));
+            Assert.True(broken > 0);
+            Assert.Empty(Opponents());
+            InputSystem.Press("Player", "Interact");
+            Assert.Empty(Opponents());
+
+            GameWorld.Touch(Match.Host.gameObject, world.HealingPlatform);
+            Assert.Equal(1, restored);
+            EngineLoop.Run(31f);
+            Assert.Equal(30, Match.Bar("MaskHealth"));
+            Assert.Equal(1, restored);
+        }
+
+        [Fact]
+        public void BringingTheEnemyFlagToTheOwnBaseWins()
+        {
+            var world = Match.Started();
+            var player = Match.Host;
+            GameWorld.Touch(player.gameObject, world.FlagB);
+            Assert.True(player.GetComponent<FlagCarry>().playerHasFlag);
+            Assert.True(player.transform.Find("FlagOnMyBack").gameObject.activeSelf);
+            GameWorld.Touch(player.gameObject, world.BaseA);
+            Assert.True(GameWorld.Hud.transform.Find("FinishGamePanel").gameObject.activeSelf);
+            Assert.Equal(("Team A WON", "You won!"), (Match.Text("FinishGamePanel/WhoWinText"), Match.Text("FinishGamePanel/YouWinOrLoseText")));
+        }
+
+        [Fact]
+        public void TheOwnTeamsFlagIsNotTaken()
+        {
+            var world = Match.Started();
+            var flagA = Object.FindFirstObjectByType<Flag.FlagBehaviour>().gameObject;
+            GameWorld.Touch(Match.Host.gameObject, flagA);
+            GameWorld.Touch(Match.Host.gameObject, world.BaseA);
+            Assert.False(Match.Host.GetComponent<FlagCarry>().playerHasFlag);
+            Assert.False(GameWorld.Hud.transform.Find("FinishGamePanel").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheAmbientSoundFadesIn()
+        {
+            GameWorld.Create();
+            var ambient = GameWorld.Find<AudioSource>(AudioManager.Instance, "Environment");
+            Assert.True(ambient.isPlaying);
+            EngineLoop.Run(1.5f);
+            Assert.InRange(ambient.volume, 0.45f, 0.55f);
+            EngineLoop.Run(2f);
+            Assert.Equal(1f, ambient.volume);
+        }
+
+        [Fact]
+        public void SpawnRequestsFollowTheirVisibility()
+        {
+            Match.Started();
+            var spawner = NetworkObjectSpawner.Instance;
+            var spawned = NetworkManager.Singleton.SpawnManager.SpawnedObjects;
+            var before = spawned.Keys.Max();
+            spawner.RequestSpawn("HUD", Vector3.zero, Quaternion.identity);
+            spawner.RequestSpawn("HUD", Vector3.zero, Quaternion.identity, SpawnVisibility.OwnerOnly);
+            spawner.RequestSpawn("HUD", Vector3.zero, Quaternion.identity, SpawnVisibility.HostOnly);
+            NetworkManager.Singleton.DeliverRpc(spawner, "RequestSpawnServerRpc", 1, new Models.SpawnRequest
+            {
+                prefabName = "HUD", rotation = Quaternion.identity, visibility = SpawnVisibility.OwnerOnly, requesterId = 1
+            });
+            var objects = spawned.Where(p => p.Key > before).Select(p => p.Value).ToList();
+            Assert.Equal(new ulong[] { 0, 0, 0, 1 }, objects.Select(o => o.OwnerClientId));
+            Assert.True(objects[0].IsNetworkVisibleTo(2));
+            Assert.False(objects[1].IsNetworkVisibleTo(2) || objects[2].IsNetworkVisibleTo(2) || objects[3].IsNetworkVisibleTo(2));
+            Assert.True(objects[1].gameObject.activeSelf && !objects[3].gameObject.activeSelf);
+
+            NetworkManager.Singleton.ConnectClient(4);
+            Assert.False(objects[1].IsNetworkVisibleTo(4) || objects[3].IsNetworkVisibleTo(4));
+            Assert.True(objects[0].IsNetworkVisibleTo(4));
+        }
+
+        private static bool Sound(string source) => GameWorld.Find<AudioSource>(AudioManager.Instance, source).isPlaying;
+
+        private static string[] Opponents()
+        {
+            var mask = Object.FindFirstObjectByType<Camera>().cullingMask;
+            return new[] { "KnightBody2", "KnightHead2", "PriestBody2", "PriestHead2" }
+                .Where(layer => (mask & (1 << LayerMask.NameToLayer(layer))) != 0).ToArray();
+        }
+    }
+}
