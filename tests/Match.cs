@@ -23,11 +23,11 @@ namespace Tests
             return world;
         }
 
-        /// <summary>Three remote players join; the host is team A's knight; the countdown has run.</summary>
-        public static GameWorld Started()
+        /// <summary>Three remote players join team A's host, a knight unless told; the countdown has run.</summary>
+        public static GameWorld Started(PlayerRole hostRole = PlayerRole.KNIGHT)
         {
-            var world = Hosted();
-            GameWorld.RemotePlayerJoins(1, PlayerRole.PRIEST, GameTeam.A);
+            var world = Hosted(hostRole == PlayerRole.KNIGHT ? 0 : 1);
+            GameWorld.RemotePlayerJoins(1, hostRole == PlayerRole.KNIGHT ? PlayerRole.PRIEST : PlayerRole.KNIGHT, GameTeam.A);
             GameWorld.RemotePlayerJoins(2, PlayerRole.KNIGHT, GameTeam.B);
             GameWorld.RemotePlayerJoins(3, PlayerRole.PRIEST, GameTeam.B);
             EngineLoop.Run(6.1f);

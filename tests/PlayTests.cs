@@ -128,6 +128,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ACarriersDeathDropsTheFlagAlsoAfterARespawn()
+        {
+            var world = Match.Started(PlayerRole.PRIEST);
+            for (var life = 0; life < 2; life++)
+            {
+                GameWorld.Touch(Match.Host.gameObject, world.FlagB);
+                Assert.False(world.FlagB.activeSelf);
+                var hammer = GameWorld.PlayerOf(2).transform.Find("Hammer").gameObject;
+                for (var hit = 0; hit < 4; hit++) GameWorld.Touch(hammer, Match.Host.gameObject);
+                Assert.True(world.FlagB.activeSelf);
+                EngineLoop.Run(6.1f);
+            }
+        }
+
+        [Fact]
         public void TheOwnTeamsFlagIsNotTaken()
         {
             var world = Match.Started();

@@ -84,7 +84,7 @@ namespace UnityEngine
         private string _state;
         private double _stateEndsAt;
 
-        public void SetBool(string name, bool value) => _bools[name] = value;
+        public void SetBool(string name, bool value) => Alive()._bools[name] = value;
 
         public bool GetBool(string name) => _bools.TryGetValue(name, out var value) && value;
 
@@ -92,12 +92,22 @@ namespace UnityEngine
 
         public void Play(string stateName)
         {
-            _state = stateName;
+            Alive()._state = stateName;
             _stateEndsAt = Time.now + stateLength;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new(Time.now < _stateEndsAt ? _state : defaultState, stateLength);
+
+        private Animator Alive() => destroyed ? throw new MissingReferenceException($"The Animator of '{name}' has been destroyed") : this;
+    }
+
+    /// <summary>Thrown, as by Unity, when an engine component is used after it was destroyed.</summary>
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message)
+        {
+        }
     }
 
     public readonly struct AnimatorStateInfo
