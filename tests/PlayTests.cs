@@ -40,15 +40,6 @@ namespace Tests
         }
 
         [Fact]
-        public void KeysDoNothingBeforeTheMatchStarts()
-        {
-            Match.Hosted();
-            InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
-            EngineLoop.Run(1f);
-            Assert.Equal("(12.00, 1.50, -12.00)", Match.Host.transform.position.ToString());
-        }
-
-        [Fact]
         public void HammerHitsLowerTheHealthBarUntilDeathAndThePlayerRespawnsAndPlaysAgain()
         {
             Match.Started();

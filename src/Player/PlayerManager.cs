@@ -103,7 +103,6 @@ namespace Player
            
              Debug.Log("Starting Player Manager: Client Id: " + NetworkManager.Singleton.LocalClientId);
             _playerCamera.SetActive(true);
-            _hud?.SetLobbyIdText(MultiplayerService.Instance.Sessions.Values.FirstOrDefault()?.Code);
             
             playerHealth.SetMaxPlayerHealth(maxHealth);
             _hud?.SetMaxHealthBar(maxHealth);
@@ -118,6 +117,7 @@ namespace Player
             }
 
             _hud?.ShowWaitingPlayersText();
+            _hud?.SetLobbyIdText(MultiplayerService.Instance.Sessions.Values.FirstOrDefault()?.Code);
         }
 
         IEnumerator TestDeath()

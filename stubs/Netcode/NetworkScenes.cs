@@ -24,7 +24,6 @@ namespace Unity.Netcode
     public class SceneEvent
     {
         public SceneEventType SceneEventType;
-        public string SceneName;
         public Scene Scene;
         public ulong ClientId;
     }
@@ -52,16 +51,16 @@ namespace Unity.Netcode
             if (!SceneManager.Builders.ContainsKey(sceneName)) return SceneEventProgressStatus.InvalidSceneName;
             SceneManager.LoadScene(sceneName, loadSceneMode);
             _networkManager.SpawnManager.SpawnSceneObjects();
-            Raise(SceneEventType.LoadComplete, sceneName, _networkManager.LocalClientId);
+            Raise(SceneEventType.LoadComplete, _networkManager.LocalClientId);
             OnLoadEventCompleted?.Invoke(sceneName, loadSceneMode, _networkManager.ConnectedClientsIds.ToList(), new List<ulong>());
             return SceneEventProgressStatus.Started;
         }
 
-        internal void Raise(SceneEventType type, string sceneName, ulong clientId)
+        internal void Raise(SceneEventType type, ulong clientId)
         {
             OnSceneEvent?.Invoke(new SceneEvent
             {
-                SceneEventType = type, SceneName = sceneName, Scene = SceneManager.GetActiveScene(), ClientId = clientId
+                SceneEventType = type, Scene = SceneManager.GetActiveScene(), ClientId = clientId
             });
         }
     }

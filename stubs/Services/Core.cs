@@ -41,9 +41,6 @@ namespace Unity.Services.Core
     {
         public RequestFailedException(int errorCode, string message) : base(message)
         {
-            ErrorCode = errorCode;
         }
-
-        public int ErrorCode { get; }
     }
 }

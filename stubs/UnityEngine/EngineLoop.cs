@@ -204,7 +204,6 @@ namespace UnityEngine
         internal static double now;
 
         public static float deltaTime { get; private set; }
-        public static float time => (float)now;
         public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float unscaledDeltaTime)

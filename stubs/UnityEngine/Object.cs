@@ -119,10 +119,6 @@ namespace UnityEngine
         internal Scene scene;
         private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
