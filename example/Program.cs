@@ -7,7 +7,6 @@ using Player;
 using TMPro;
 using UI;
 using Unity.Netcode;
-using Unity.Services.Core;
 using Unity.Services.Multiplayer;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -36,9 +35,7 @@ namespace Example
         private static void Host()
         {
             Step("1. Main menu");
-            var signIn = AuthenticationWrapper.AuthenticateAsync();
-            EngineLoop.RunUntil(() => signIn.IsCompleted);
-            Say($"sign-in before the services start: {signIn.Result}, host started: {NetworkManager.Singleton.IsHost}");
+            Say($"sign-in before the services start: {GameWorld.SignIn()}, host started: {NetworkManager.Singleton.IsHost}");
             _world.Menu.StartHostAsync();
             Say($"Host pressed: lobby name field shown: {_world.LobbyNameText.gameObject.activeInHierarchy}, button: \"{_world.HostButtonText.text}\"");
             _world.Menu.StartHostAsync();
@@ -74,13 +71,12 @@ namespace Example
             Step("3. The host's knight plays");
             var player = GameWorld.PlayerOf(0);
             var animator = player.GetComponent<Animator>();
-            var audio = AudioManager.Instance;
             InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
             EngineLoop.Run(1f);
-            Say($"walk 1 s: at {player.transform.position}, Walk {animator.GetBool("Walk")}, walk sound {Sound(audio, "Walk")}");
+            Say($"walk 1 s: at {player.transform.position}, Walk {animator.GetBool("Walk")}, walk sound {GameWorld.IsPlaying("Walk")}");
             InputSystem.Press("Player", "Sprint");
             EngineLoop.Run(1f);
-            Say($"sprint 1 s: at {player.transform.position}, Run {animator.GetBool("Run")}, run sound {Sound(audio, "Run")}, walk sound {Sound(audio, "Walk")}");
+            Say($"sprint 1 s: at {player.transform.position}, Run {animator.GetBool("Run")}, run sound {GameWorld.IsPlaying("Run")}, walk sound {GameWorld.IsPlaying("Walk")}");
             InputSystem.Release("Player", "Sprint");
             InputSystem.Release("Player", "Move");
             EngineLoop.Run(0.1f);
@@ -93,7 +89,7 @@ namespace Example
             Say($"jump: animation Jump {animator.GetCurrentAnimatorStateInfo(0).IsName("Jump")}");
             EngineLoop.Run(1f);
             InputSystem.Press("Player", "Attack");
-            Say($"attack: animation HeavyAttack {animator.GetCurrentAnimatorStateInfo(0).IsName("HeavyAttack")}, attack sound {Sound(audio, "Attack")}");
+            Say($"attack: animation HeavyAttack {animator.GetCurrentAnimatorStateInfo(0).IsName("HeavyAttack")}, attack sound {GameWorld.IsPlaying("Attack")}");
             EngineLoop.Run(1f);
             InputSystem.Press("Player", "LightAttack");
             Say($"light attack: animation LightAttack {animator.GetCurrentAnimatorStateInfo(0).IsName("LightAttack")}");
@@ -113,7 +109,7 @@ namespace Example
             InputSystem.Press("Player", "Interact");
             Say($"mask key while broken: camera shows opponents: {Opponents()}");
             GameWorld.Touch(player.gameObject, _world.HealingPlatform);
-            Say($"on the healing platform: healing sound {Sound(audio, "HealingMask")}");
+            Say($"on the healing platform: healing sound {GameWorld.IsPlaying("HealingMask")}");
             EngineLoop.Run(10f);
             Say($"10 s on the healing platform: mask bar {MaskBar()}");
             EngineLoop.Run(22f);
@@ -130,7 +126,7 @@ namespace Example
                 for (var hit = 1; hit <= 4; hit++)
                 {
                     GameWorld.Touch(hammer, target.gameObject);
-                    Say($"hit {hit}: health bar {HealthBar()}, hit sound {Sound(audio, "Hit")}");
+                    Say($"hit {hit}: health bar {HealthBar()}, hit sound {GameWorld.IsPlaying("Hit")}");
                 }
                 EngineLoop.Run(0.1f);
                 var respawned = GameWorld.PlayerOf(0);
@@ -168,11 +164,8 @@ namespace Example
         private static void Join()
         {
             Step("Join a session that holds three players");
-            UnityServices.InitializeAsync();
-            var signIn = AuthenticationWrapper.AuthenticateAsync();
-            EngineLoop.RunUntil(() => signIn.IsCompleted);
-            Say($"signed in: {signIn.Result}");
             _world.JoinAsClient(3, (0, PlayerRole.KNIGHT, GameTeam.A), (1, PlayerRole.PRIEST, GameTeam.A), (2, PlayerRole.KNIGHT, GameTeam.B));
+            Say($"signed in: {AuthenticationWrapper.AuthenticationState}");
             Say($"connected as client {NetworkManager.Singleton.LocalClientId}, scene: {SceneManager.GetActiveScene().name}, lobby: {Lobby()}");
             EngineLoop.Run(0.1f);
             Say($"own GameManager chose: {Lobby()}");
@@ -205,14 +198,6 @@ namespace Example
 
         private static float MaskBar() => GameWorld.Find<Slider>(GameWorld.Hud, "MaskHealth").value;
 
-        private static bool Sound(AudioManager audio, string source) => GameWorld.Find<AudioSource>(audio, source).isPlaying;
-
-        private static string Opponents()
-        {
-            var mask = Object.FindFirstObjectByType<Camera>().cullingMask;
-            var shown = new[] { "KnightBody2", "KnightHead2", "PriestBody2", "PriestHead2" }
-                .Where(layer => (mask & (1 << LayerMask.NameToLayer(layer))) != 0).ToList();
-            return shown.Count == 0 ? "none" : string.Join(", ", shown);
-        }
+        private static string Opponents() => string.Join(", ", GameWorld.OpponentLayersShown().DefaultIfEmpty("none"));
     }
 }

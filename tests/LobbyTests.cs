@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using Enums;
 using Example;
 using Models.Models;
@@ -54,18 +53,11 @@ namespace Tests
             GameWorld.Create();
             typeof(UnityServices).GetProperty("State").SetValue(null, ServicesInitializationState.Uninitialized);
             typeof(AuthenticationWrapper).GetProperty("AuthenticationState").SetValue(null, AuthenticationState.NotAuthenticated);
-            Assert.Equal(AuthenticationState.Timeout, SignIn());
+            Assert.Equal(AuthenticationState.Timeout, GameWorld.SignIn());
 
             UnityServices.InitializeAsync();
-            Assert.Equal(AuthenticationState.Authenticated, SignIn());
+            Assert.Equal(AuthenticationState.Authenticated, GameWorld.SignIn());
             Assert.True(AuthenticationService.Instance.IsSignedIn);
-        }
-
-        private static AuthenticationState SignIn()
-        {
-            Task<AuthenticationState> signIn = AuthenticationWrapper.AuthenticateAsync();
-            Assert.True(EngineLoop.RunUntil(() => signIn.IsCompleted));
-            return signIn.Result;
         }
 
         [Fact]
@@ -134,10 +126,8 @@ namespace Tests
 
         private static void Join(GameWorld world, params (ulong, PlayerRole, GameTeam)[] lobby)
         {
-            UnityServices.InitializeAsync();
-            var signIn = AuthenticationWrapper.AuthenticateAsync();
-            Assert.True(EngineLoop.RunUntil(() => signIn.IsCompleted));
             world.JoinAsClient((ulong)lobby.Length, lobby);
+            Assert.Equal(AuthenticationState.Authenticated, AuthenticationWrapper.AuthenticationState);
             EngineLoop.Frame(0.02f);
         }
 

@@ -22,11 +22,11 @@ namespace Tests
             InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
             EngineLoop.Run(1f);
             Assert.Equal("(12.00, 1.50, -9.00)", player.transform.position.ToString());
-            Assert.True(animator.GetBool("Walk") && Sound("Walk"));
+            Assert.True(animator.GetBool("Walk") && GameWorld.IsPlaying("Walk"));
             InputSystem.Press("Player", "Sprint");
             EngineLoop.Run(1f);
             Assert.Equal("(12.00, 1.50, -3.00)", player.transform.position.ToString());
-            Assert.True(animator.GetBool("Run") && Sound("Run") && !animator.GetBool("Walk"));
+            Assert.True(animator.GetBool("Run") && GameWorld.IsPlaying("Run") && !animator.GetBool("Walk"));
             InputSystem.Release("Player", "Move");
             InputSystem.Press("Player", "Look", new Vector2(90f, 0f));
             EngineLoop.Run(1f);
@@ -36,7 +36,7 @@ namespace Tests
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Jump"));
             EngineLoop.Run(1f);
             InputSystem.Press("Player", "Attack");
-            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("HeavyAttack") && Sound("Attack"));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("HeavyAttack") && GameWorld.IsPlaying("Attack"));
         }
 
         [Fact]
@@ -73,12 +73,12 @@ namespace Tests
         public void AKnightsMaskShowsTheOpponentsWhileItIsOn()
         {
             Match.Started();
-            Assert.Empty(Opponents());
+            Assert.Empty(GameWorld.OpponentLayersShown());
             InputSystem.Press("Player", "Interact");
-            Assert.Equal(new[] { "KnightBody2", "KnightHead2", "PriestBody2", "PriestHead2" }, Opponents());
+            Assert.Equal(new[] { "KnightBody2", "KnightHead2", "PriestBody2", "PriestHead2" }, GameWorld.OpponentLayersShown());
             EngineLoop.Run(2f);
             InputSystem.Press("Player", "Interact");
-            Assert.Empty(Opponents());
+            Assert.Empty(GameWorld.OpponentLayersShown());
             Assert.Equal(27, Match.Bar("MaskHealth"));
         }
 
@@ -94,9 +94,9 @@ namespace Tests
             EngineLoop.Run(30f);
             Assert.Equal(0, Match.Bar("MaskHealth"));
             Assert.True(broken > 0);
-            Assert.Empty(Opponents());
+            Assert.Empty(GameWorld.OpponentLayersShown());
             InputSystem.Press("Player", "Interact");
-            Assert.Empty(Opponents());
+            Assert.Empty(GameWorld.OpponentLayersShown());
 
             GameWorld.Touch(Match.Host.gameObject, world.HealingPlatform);
             Assert.Equal(1, restored);
@@ -179,15 +179,6 @@ namespace Tests
             NetworkManager.Singleton.ConnectClient(4);
             Assert.False(objects[1].IsNetworkVisibleTo(4) || objects[3].IsNetworkVisibleTo(4));
             Assert.True(objects[0].IsNetworkVisibleTo(4));
-        }
-
-        private static bool Sound(string source) => GameWorld.Find<AudioSource>(AudioManager.Instance, source).isPlaying;
-
-        private static string[] Opponents()
-        {
-            var mask = Object.FindFirstObjectByType<Camera>().cullingMask;
-            return new[] { "KnightBody2", "KnightHead2", "PriestBody2", "PriestHead2" }
-                .Where(layer => (mask & (1 << LayerMask.NameToLayer(layer))) != 0).ToArray();
         }
     }
 }

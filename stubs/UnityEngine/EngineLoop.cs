@@ -29,7 +29,7 @@ namespace UnityEngine
             Context.Drain();
             foreach (var behaviour in Behaviours().Where(b => !b.started))
             {
-                if (!behaviour.isActiveAndEnabled || behaviour.started) continue;
+                if (!behaviour.isActiveAndEnabled) continue;
                 behaviour.started = true;
                 Send(behaviour, "Start");
             }

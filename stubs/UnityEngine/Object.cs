@@ -80,7 +80,7 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (; type != typeof(Object); type = type.BaseType)
             {
