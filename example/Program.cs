@@ -101,10 +101,17 @@ namespace Example
             Say($"5 s later: mask bar {MaskBar()}");
             InputSystem.Press("Player", "Interact");
             Say($"mask off: camera shows opponents: {Opponents()}");
-            EngineLoop.Run(2f);
+            GameWorld.Touch(player.gameObject, _world.HealingPlatform);
+            EngineLoop.Run(10f);
+            GameWorld.Leave(player.gameObject, _world.HealingPlatform);
+            Say($"10 s on the healing platform: mask bar {MaskBar()}");
             InputSystem.Press("Player", "Interact");
             Say($"mask on again: camera shows opponents: {Opponents()}");
-            EngineLoop.Run(30f);
+            EngineLoop.Run(5f);
+            Say($"5 s later: mask bar {MaskBar()}, camera shows opponents: {Opponents()}");
+            EngineLoop.Run(23f);
+            Say($"28 s later: mask bar {MaskBar()}, camera shows opponents: {Opponents()}");
+            EngineLoop.Run(2f);
             Say($"30 s later: mask bar {MaskBar()}, camera shows opponents: {Opponents()}");
             InputSystem.Press("Player", "Interact");
             Say($"mask key while broken: camera shows opponents: {Opponents()}");
@@ -132,7 +139,11 @@ namespace Example
                 var respawned = GameWorld.PlayerOf(0);
                 Say($"dead player gone: {target == null}; respawned: {Describe(respawned)}, health bar {HealthBar()}");
                 Say($"movement enabled: {Movement().enabled}");
-                EngineLoop.Run(6f);
+                for (var second = 1; second <= 6; second++)
+                {
+                    EngineLoop.Run(1f);
+                    Say($"after {second} s: countdown {Hud("PlayerCountdownText")}, waiting text {Hud("WaitingPlayersText")}");
+                }
                 InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
                 EngineLoop.Run(1f);
                 InputSystem.Release("Player", "Move");
@@ -170,7 +181,11 @@ namespace Example
             EngineLoop.Run(0.1f);
             Say($"own GameManager chose: {Lobby()}");
             Say($"own player: {Describe(GameWorld.PlayerOf(3))}");
-            EngineLoop.Run(6f);
+            for (var second = 1; second <= 6; second++)
+            {
+                EngineLoop.Run(1f);
+                Say($"after {second} s: countdown {Hud("PlayerCountdownText")}, waiting text {Hud("WaitingPlayersText")}");
+            }
             InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
             EngineLoop.Run(1f);
             Say($"match started: movement enabled: {Movement(3).enabled}; walked 1 s to {GameWorld.PlayerOf(3).transform.position}");

@@ -39,5 +39,7 @@ namespace Tests
         public static float Bar(string path) => GameWorld.Find<UnityEngine.UI.Slider>(GameWorld.Hud, path).value;
 
         public static string Text(string path) => GameWorld.Find<TMPro.TMP_Text>(GameWorld.Hud, path).text;
+
+        public static bool Shown(string path) => GameWorld.Find<TMPro.TMP_Text>(GameWorld.Hud, path).enabled;
     }
 }

@@ -54,7 +54,9 @@ namespace Tests
                 Assert.True(player == null);
                 Assert.Equal(100, Match.Bar("HealthPlayerSlider"));
                 Assert.Equal((PlayerRole.KNIGHT, "(12.00, 1.50, -12.00)"), (Match.Host.PlayerRole, Match.Host.transform.position.ToString()));
-                EngineLoop.Run(6.1f);
+                EngineLoop.Run(1f);
+                Assert.Equal(("4", true, false), (Match.Text("PlayerCountdownText"), Match.Shown("PlayerCountdownText"), Match.Shown("WaitingPlayersText")));
+                EngineLoop.Run(5.1f);
                 Assert.True(Match.Host.GetComponent<PlayerMovement>().enabled);
             }
             Assert.Equal(4, GameWorld.GameManager.GetPlayersInLobby().Count);
@@ -103,6 +105,15 @@ namespace Tests
             EngineLoop.Run(31f);
             Assert.Equal(30, Match.Bar("MaskHealth"));
             Assert.Equal(1, restored);
+
+            GameWorld.Leave(Match.Host.gameObject, world.HealingPlatform);
+            InputSystem.Press("Player", "Interact");
+            EngineLoop.Run(28f);
+            Assert.Equal(1, Match.Bar("MaskHealth"));
+            Assert.NotEmpty(GameWorld.OpponentLayersShown());
+            EngineLoop.Run(2f);
+            Assert.Equal(2, broken);
+            Assert.Empty(GameWorld.OpponentLayersShown());
         }
 
         [Fact]

@@ -3,13 +3,14 @@ using JetBrains.Annotations;
 using Managers;
 using ScriptableObjects.Events;
 using UI;
+using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Serialization;
 
 
 namespace Player
 {
-    public class MaskHealth : MonoBehaviour
+    public class MaskHealth : NetworkBehaviour
     {
         /// <summary>
         /// Mask health runs from 0 to 30; each second on drains one point, each second on a healing
@@ -30,6 +31,7 @@ namespace Player
 
         private void Start()
         {
+            if (!IsOwner) return;
             OnPutMaskOn.OnEventRaised += MaskIsPutOn;
             OnPutMaskOff.OnEventRaised += MaskIsPutOff;
             _hud = FindFirstObjectByType<HUD>();
@@ -90,6 +92,7 @@ namespace Player
 
         private void OnTriggerEnter(Collider other)
         {
+            if (!IsOwner) return;
             if (other.gameObject.tag.Equals("MaskHealingPlatform"))
             {
                 Debug.Log("enter trigger");
@@ -103,6 +106,7 @@ namespace Player
 
         private void OnTriggerExit(Collider other)
         {
+            if (!IsOwner) return;
             if (other.gameObject.tag.Equals("MaskHealingPlatform"))
             {
                 AudioManager.Instance.StopHealingMaskEffect();

@@ -58,6 +58,10 @@ namespace Player
             base.OnNetworkSpawn();
             
             _playerMovement = GetComponent<PlayerMovement>();
+            _hud = FindFirstObjectByType<HUD>();
+            // Reuses a HUD already in the scene, so a second local setup does not spawn a
+            // duplicate.
+            if(_hud == null) _hud = NetworkObjectSpawner.Instance.RequestSpawnLocal("HUD").GetComponent<HUD>();
             OnPlayerRespawn.OnEventRaised += GameStartingAfterRespawn;
             NetworkObjectSpawner.Instance.OnObjectSpawned += GetSpawnedObjects;
             OnGameStart.OnEventRaised += GameStarting;
@@ -86,7 +90,7 @@ namespace Player
 
         
         /// <summary>
-        /// Runs on both owned and non-owned copies; only the owner builds the HUD, camera and
+        /// Runs on both owned and non-owned copies; only the owner sets up the HUD, camera and
         /// health. Being async void, any exception here goes unobserved by callers.
         /// </summary>
         async void Start()
@@ -95,12 +99,7 @@ namespace Player
             {
                 return;
             }
-            
-                 _hud = FindFirstObjectByType<HUD>();
-                 // Reuses a HUD already in the scene, so a second local setup does not spawn a
-                 // duplicate.
-                 if(_hud == null) _hud = NetworkObjectSpawner.Instance.RequestSpawnLocal("HUD").GetComponent<HUD>();
-           
+
              Debug.Log("Starting Player Manager: Client Id: " + NetworkManager.Singleton.LocalClientId);
             _playerCamera.SetActive(true);
             
@@ -116,7 +115,7 @@ namespace Player
                 _hud?.ShowMaskHealthAndTitle();
             }
 
-            _hud?.ShowWaitingPlayersText();
+            if (!_isPlaying) _hud?.ShowWaitingPlayersText();
             _hud?.SetLobbyIdText(MultiplayerService.Instance.Sessions.Values.FirstOrDefault()?.Code);
         }
 
