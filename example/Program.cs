@@ -139,11 +139,7 @@ namespace Example
                 var respawned = GameWorld.PlayerOf(0);
                 Say($"dead player gone: {target == null}; respawned: {Describe(respawned)}, health bar {HealthBar()}");
                 Say($"movement enabled: {Movement().enabled}");
-                for (var second = 1; second <= 6; second++)
-                {
-                    EngineLoop.Run(1f);
-                    Say($"after {second} s: countdown {Hud("PlayerCountdownText")}, waiting text {Hud("WaitingPlayersText")}");
-                }
+                Countdown();
                 InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
                 EngineLoop.Run(1f);
                 InputSystem.Release("Player", "Move");
@@ -181,14 +177,20 @@ namespace Example
             EngineLoop.Run(0.1f);
             Say($"own GameManager chose: {Lobby()}");
             Say($"own player: {Describe(GameWorld.PlayerOf(3))}");
+            Countdown();
+            InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
+            EngineLoop.Run(1f);
+            Say($"match started: movement enabled: {Movement(3).enabled}; walked 1 s to {GameWorld.PlayerOf(3).transform.position}");
+        }
+
+        /// <summary>Prints the countdown and the waiting text each second for six seconds.</summary>
+        private static void Countdown()
+        {
             for (var second = 1; second <= 6; second++)
             {
                 EngineLoop.Run(1f);
                 Say($"after {second} s: countdown {Hud("PlayerCountdownText")}, waiting text {Hud("WaitingPlayersText")}");
             }
-            InputSystem.Press("Player", "Move", new Vector2(0f, 1f));
-            EngineLoop.Run(1f);
-            Say($"match started: movement enabled: {Movement(3).enabled}; walked 1 s to {GameWorld.PlayerOf(3).transform.position}");
         }
 
         private static void Step(string title) => Console.WriteLine($"\n== {title}");
