@@ -57,7 +57,7 @@ namespace Infrastructure
                 foreach (Tuple<SpawnVisibility, NetworkObject> spawnedObject in entry.Value)
                 {
                     if (spawnedObject == null) continue;
-                    if (spawnedObject.Item1 != SpawnVisibility.OwnerOnly) continue;
+                    if (spawnedObject.Item1 == SpawnVisibility.Global) continue;
 
                     NetworkObject networkObject = spawnedObject.Item2;
                     if (networkObject == null) continue;
@@ -240,7 +240,7 @@ namespace Infrastructure
             Debug.Log($"hiding object {networkObject.name} from all clients except owner {ownerId}");
             foreach (ulong clientId in NetworkManager.Singleton.ConnectedClientsIds)
             {
-                if (clientId == ownerId) continue;
+                if (clientId == ownerId || clientId == NetworkManager.ServerClientId) continue;
                 networkObject.NetworkHide(clientId);
             }
         }
