@@ -46,6 +46,11 @@ namespace Managers {
         }
 
         void Start() {
+            // A scene loaded again brings a second manager; the one kept from before stays.
+            if(Instance != this) {
+                Destroy(this.gameObject);
+                return;
+            }
             StartCoroutine(FadeInEnvironmentSound(3f));
             // Keeps the manager, and the ambient sound, alive across scene loads.
             DontDestroyOnLoad(this.gameObject);

@@ -33,6 +33,11 @@ namespace Network.Host
 
         private void Awake()
         {
+            if (Instance != this)
+            {
+                Destroy(gameObject);
+                return;
+            }
             DontDestroyOnLoad(gameObject);
             GameManager = new HostGameManager();
         }
