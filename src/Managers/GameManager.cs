@@ -255,18 +255,17 @@ namespace Managers
         private void AllPlayerJoined()
         {
             gameStarted = true;
-            // The array matches the list's length, so the slot for the owner's own entry keeps the
-            // default 0.
-            var otherClientIds = new ulong[_playerRolesInLobby.Count];
+            // Every client but the owner, which raises the event itself below.
+            var otherClientIds = new List<ulong>();
 
             for (int i = 0; i < _playerRolesInLobby.Count; i++)
             {
                 if ((ulong)OwnerClientId != _playerRolesInLobby[i].ClientId)
                 {
-                    otherClientIds[i] = _playerRolesInLobby[i].ClientId;
+                    otherClientIds.Add(_playerRolesInLobby[i].ClientId);
                 }
 
-                Debug.Log("ALL PLAYER JOINED: " + otherClientIds[i]);
+                Debug.Log("ALL PLAYER JOINED: " + _playerRolesInLobby[i].ClientId);
             }
 
             var clientRpcParams = new ClientRpcParams()
@@ -290,16 +289,16 @@ namespace Managers
         private void GameWin(GameTeam team)
         {
             // Target list built the same way as for the game start.
-            var otherClientIds = new ulong[_playerRolesInLobby.Count];
+            var otherClientIds = new List<ulong>();
 
             for (int i = 0; i < _playerRolesInLobby.Count; i++)
             {
                 if ((ulong)OwnerClientId != _playerRolesInLobby[i].ClientId)
                 {
-                    otherClientIds[i] = _playerRolesInLobby[i].ClientId;
+                    otherClientIds.Add(_playerRolesInLobby[i].ClientId);
                 }
 
-                Debug.Log("CLIENT TO NOTIFY GAME IS FINISH: " + otherClientIds[i]);
+                Debug.Log("CLIENT TO NOTIFY GAME IS FINISH: " + _playerRolesInLobby[i].ClientId);
             }
 
             var clientRpcParams = new ClientRpcParams()
@@ -365,11 +364,11 @@ namespace Managers
 
         /// <summary>
         /// Registered only on the owner. It drops the last lobby entry whose client id matches the
-        /// disconnected client.
+        /// disconnected client, and none when no entry does.
         /// </summary>
         private void OnClientDisconnect(ulong clientId)
         {
-            var index = 0;
+            var index = -1;
             for (int i = 0; i < _playerRolesInLobby.Count; i++)
             {
                 if (_playerRolesInLobby[i].ClientId == clientId)
@@ -378,7 +377,10 @@ namespace Managers
                 }
             }
 
-            _playerRolesInLobby.RemoveAt(index);
+            if (index >= 0)
+            {
+                _playerRolesInLobby.RemoveAt(index);
+            }
         }
         #endregion
     }
