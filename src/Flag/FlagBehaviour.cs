@@ -28,9 +28,16 @@ namespace Flag
             OnFlagDrop.OnEventRaised += FlagDropped;
         }
 
+        public override void OnNetworkDespawn()
+        {
+            OnFlagDrop.OnEventRaised -= FlagDropped;
+            base.OnNetworkDespawn();
+        }
+
         private void OnTriggerEnter(Collider other)
         {
             Debug.Log("trigger flag: " + other.tag);
+            if (other.tag != "Player") return;
             
             if (_gameManager.GetTeamByClientId(other.GetComponent<NetworkObject>().OwnerClientId) != flagTeam)
             {

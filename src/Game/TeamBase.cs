@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Game
 {
-    public class TeamBase : MonoBehaviour
+    public class TeamBase : NetworkBehaviour
     {
         [SerializeField] GameTeamEventChannelSO OnGameWin;
         [SerializeField] GameTeam baseTeam;

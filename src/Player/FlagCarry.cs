@@ -8,7 +8,7 @@ using Managers;
 
 namespace Player
 {
-    public class FlagCarry : MonoBehaviour
+    public class FlagCarry : NetworkBehaviour
     {
         public bool playerHasFlag = false;
 
@@ -29,9 +29,15 @@ namespace Player
             OnPlayerDeath.OnEventRaised += PlayerDeath;
         }
 
+        public override void OnNetworkDespawn()
+        {
+            OnPlayerDeath.OnEventRaised -= PlayerDeath;
+            base.OnNetworkDespawn();
+        }
+
         private void PlayerDeath(GameObject obj)
         {
-            if (playerHasFlag)
+            if (playerHasFlag && obj == gameObject)
             {
                 playerHasFlag = false;
                 flagOnMyBack.SetActive(false);
@@ -50,7 +56,7 @@ namespace Player
         {
             if (other.gameObject.tag.Equals("Flag"))
             {
-                var team = _gameManager.GetTeamByClientId(NetworkManager.Singleton.LocalClientId);
+                var team = _gameManager.GetTeamByClientId(OwnerClientId);
                 var flagTeam = other.GetComponent<FlagBehaviour>()?.FlagTeam;
                 if (team != flagTeam)
                 {

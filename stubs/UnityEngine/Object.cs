@@ -135,6 +135,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            if (destroyed) throw new MissingReferenceException($"The GameObject '{name}' has been destroyed");
             if (value == _activeSelf) return;
             var before = Tree().Where(g => g.activeInHierarchy).ToList();
             _activeSelf = value;
