@@ -91,7 +91,8 @@ namespace Infrastructure
                 status == SceneEventProgressStatus.InvalidSceneName ||
                 status == SceneEventProgressStatus.SceneNotLoaded)
             {
-                Debug.LogWarning($"LoadScene fallito o evento già in corso per: {next}. Riprovando dopo completamento.");
+                Debug.LogWarning($"LoadScene fallito o evento già in corso per: {next}. Si passa alla scena successiva.");
+                TryStartNext();
             }
         }
 

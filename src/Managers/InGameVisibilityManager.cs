@@ -51,7 +51,8 @@ namespace Managers
             OnMaskBroken.OnEventRaised += MaskIsPutOff;
          
             // Hides this player's own head layer so it does not block the view from its own
-            // camera.
+            // camera; the other players' copies leave the camera as it is.
+            if (!GetComponent<NetworkObject>().IsOwner) return;
             string value = gameObject.GetComponent<PlayerManager>().WhoAmI;
             switch (value)
             {

@@ -28,6 +28,8 @@ namespace Player
 
         [CanBeNull] private HUD _hud;
         private bool _isHealing = false;
+        private bool _isDraining = false;
+        private bool _isHealingRunning = false;
 
         private void Start()
         {
@@ -49,13 +51,14 @@ namespace Player
             Debug.Log("Mask ON");
             Debug.Log("hud is null: " + (_hud == null));
             isMaskTakingDamage = true;
-            // Each put-on starts a new drain coroutine; putting the mask on again before the
-            // previous loop sees the flag cleared leaves two loops draining at once.
-            StartCoroutine(TakeMaskDamage());
+            // Putting the mask on again before the previous loop sees the flag cleared keeps that
+            // loop draining, so only one loop drains at a time.
+            if (!_isDraining) StartCoroutine(TakeMaskDamage());
         }
 
         private IEnumerator TakeMaskDamage()
         {
+            _isDraining = true;
             while (isMaskTakingDamage)
             {
                 Debug.Log("Mask Damaging");
@@ -74,6 +77,7 @@ namespace Player
                 
                 yield return new WaitForSeconds(1);
             }
+            _isDraining = false;
         }
 
         private void MaskIsPutOff()
@@ -99,8 +103,8 @@ namespace Player
                 _isHealing = true;
                 AudioManager.Instance.PlayHealingMaskEffect();
                 // Healing stops either on leaving the platform or once health reaches 30,
-                // whichever comes first.
-                StartCoroutine(HealingMask());
+                // whichever comes first; coming back before the loop ends keeps that loop.
+                if (!_isHealingRunning) StartCoroutine(HealingMask());
             }
         }
 
@@ -117,6 +121,7 @@ namespace Player
 
         private IEnumerator HealingMask()
         {
+            _isHealingRunning = true;
             while (_isHealing)
             {
                 // The HUD may not exist yet at Start, so it is looked up again before use.
@@ -144,6 +149,7 @@ namespace Player
                 
                 yield return new WaitForSeconds(1);
             }
+            _isHealingRunning = false;
         }
     }
 }

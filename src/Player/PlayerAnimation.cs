@@ -85,6 +85,7 @@ namespace Player
             else if (countLight == 1)
             {
                 AudioManager.Instance.PlayAttackEffect();
+                countLight++;
                 anim.SetTrigger("LightAttack2");
                 StartCoroutine(WaitLightAttack2Animation());
             }
