@@ -67,10 +67,19 @@ namespace Tests
             var raised = 0;
             world.OnInGameSceneLoaded.OnEventRaised += () => raised++;
             NetworkManager.Singleton.StartHost();
+            var alba = SceneManager.Builders["Alba"];
+            SceneManager.Builders.Remove("Alba");
+            Infrastructure.ScenesEventManager.Instance.InitializeGameScenes(false);
+            SceneManager.Builders["Alba"] = alba;
             Infrastructure.ScenesEventManager.Instance.InitializeGameScenes(false);
             Assert.Equal(1, raised);
             Assert.Equal("Alba", SceneManager.GetActiveScene().name);
             Assert.NotNull(GameWorld.GameManager);
+
+            EngineLoop.Frame(0.02f);
+            Infrastructure.ScenesEventManager.Instance.InitializeGameScenes(false);
+            world.OnFlagDrop.RaiseEvent(GameTeam.A);
+            Assert.Equal(2, raised);
         }
 
         [Fact]
@@ -154,6 +163,8 @@ namespace Tests
         public void ADisconnectedClientLeavesTheLobbyAndTheDebugPanelListsTheRest()
         {
             Match.Started();
+            NetworkManager.Singleton.ConnectClient(5);
+            NetworkManager.Singleton.DisconnectClient(5);
             NetworkManager.Singleton.DisconnectClient(2);
             EngineLoop.Frame(0.02f);
             Assert.Null(GameWorld.PlayerOf(2));

@@ -76,12 +76,17 @@ namespace Tests
         {
             Match.Started();
             Assert.Empty(GameWorld.OpponentLayersShown());
+            var mask = Object.FindFirstObjectByType<Camera>().cullingMask;
+            Assert.Equal((0, 1), (mask >> LayerMask.NameToLayer("KnightHead1") & 1, mask >> LayerMask.NameToLayer("PriestHead1") & 1));
             InputSystem.Press("Player", "Interact");
             Assert.Equal(new[] { "KnightBody2", "KnightHead2", "PriestBody2", "PriestHead2" }, GameWorld.OpponentLayersShown());
             EngineLoop.Run(2f);
             InputSystem.Press("Player", "Interact");
             Assert.Empty(GameWorld.OpponentLayersShown());
             Assert.Equal(27, Match.Bar("MaskHealth"));
+            InputSystem.Press("Player", "Interact");
+            EngineLoop.Run(2f);
+            Assert.Equal(25, Match.Bar("MaskHealth"));
         }
 
         [Fact]
@@ -99,10 +104,16 @@ namespace Tests
             Assert.Empty(GameWorld.OpponentLayersShown());
             InputSystem.Press("Player", "Interact");
             Assert.Empty(GameWorld.OpponentLayersShown());
+            GameWorld.Touch(GameWorld.PlayerOf(2).gameObject, world.HealingPlatform);
+            Assert.False(GameWorld.IsPlaying("HealingMask"));
 
             GameWorld.Touch(Match.Host.gameObject, world.HealingPlatform);
             Assert.Equal(1, restored);
-            EngineLoop.Run(31f);
+            GameWorld.Leave(Match.Host.gameObject, world.HealingPlatform);
+            GameWorld.Touch(Match.Host.gameObject, world.HealingPlatform);
+            EngineLoop.Run(10f);
+            Assert.Equal(11, Match.Bar("MaskHealth"));
+            EngineLoop.Run(21f);
             Assert.Equal(30, Match.Bar("MaskHealth"));
             Assert.Equal(1, restored);
 
@@ -145,6 +156,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ARemoteCarrierIsJudgedByItsTeamAndItsGamesFlagMessagesReachTheServer()
+        {
+            var world = Match.Started();
+            var flagA = Object.FindFirstObjectByType<Flag.FlagBehaviour>().gameObject;
+            var carrier = GameWorld.PlayerOf(3).GetComponent<FlagCarry>();
+            GameWorld.Touch(carrier.gameObject, flagA);
+            Assert.True(carrier.playerHasFlag && !flagA.activeSelf);
+            var hammer = GameWorld.PlayerOf(2).transform.Find("Hammer").gameObject;
+            for (var hit = 0; hit < 4; hit++) GameWorld.Touch(hammer, Match.Host.gameObject);
+            Assert.True(carrier.playerHasFlag && !flagA.activeSelf);
+
+            NetworkManager.Singleton.DeliverRpc(carrier, "DropFlagServerRpc", 3, 3ul);
+            Assert.True(flagA.activeSelf);
+            NetworkManager.Singleton.DeliverRpc(world.BaseA.GetComponent<Game.TeamBase>(), "NotifyServerGameWinServerRpc", 1);
+            Assert.Equal(("Team A WON", "You won!"), (Match.Text("FinishGamePanel/WhoWinText"), Match.Text("FinishGamePanel/YouWinOrLoseText")));
+        }
+
+        [Fact]
         public void TheOwnTeamsFlagIsNotTaken()
         {
             var world = Match.Started();
@@ -158,13 +187,18 @@ namespace Tests
         [Fact]
         public void TheAmbientSoundFadesIn()
         {
-            GameWorld.Create();
+            var world = GameWorld.Create();
             var ambient = GameWorld.Find<AudioSource>(AudioManager.Instance, "Environment");
             Assert.True(ambient.isPlaying);
             EngineLoop.Run(1.5f);
             Assert.InRange(ambient.volume, 0.45f, 0.55f);
             EngineLoop.Run(2f);
             Assert.Equal(1f, ambient.volume);
+
+            var kept = AudioManager.Instance;
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Constants.ScenesConstants.MainMenuScene);
+            EngineLoop.Frame(0.02f);
+            Assert.True(world.MenuAudio == null && AudioManager.Instance == kept);
         }
 
         [Fact]
@@ -188,7 +222,7 @@ namespace Tests
             Assert.True(objects[1].gameObject.activeSelf && !objects[3].gameObject.activeSelf);
 
             NetworkManager.Singleton.ConnectClient(4);
-            Assert.False(objects[1].IsNetworkVisibleTo(4) || objects[3].IsNetworkVisibleTo(4));
+            Assert.False(objects[1].IsNetworkVisibleTo(4) || objects[2].IsNetworkVisibleTo(4) || objects[3].IsNetworkVisibleTo(4));
             Assert.True(objects[0].IsNetworkVisibleTo(4));
         }
     }
