@@ -98,7 +98,7 @@ namespace UI
             finishGamePanel.SetActive(false);
         }
 
-        public void SetWhoWin(GameTeam team, bool youLose)
+        public void SetWhoWin(GameTeam team, bool youWin)
         {
             Time.timeScale = 0f;
             Cursor.visible = true;
@@ -106,7 +106,7 @@ namespace UI
             HidePlayerCounterText();
             HideWaitingPlayersText();
             whoWinText.text = "Team " + team.ToString() + " WON";
-            youWinOrLoseText.text = youLose ? "You won!" : "You lost!";
+            youWinOrLoseText.text = youWin ? "You won!" : "You lost!";
 
         }
 
