@@ -260,7 +260,7 @@ namespace Managers
 
             for (int i = 0; i < _playerRolesInLobby.Count; i++)
             {
-                if ((ulong)OwnerClientId != _playerRolesInLobby[i].ClientId)
+                if (OwnerClientId != _playerRolesInLobby[i].ClientId)
                 {
                     otherClientIds.Add(_playerRolesInLobby[i].ClientId);
                 }
@@ -293,7 +293,7 @@ namespace Managers
 
             for (int i = 0; i < _playerRolesInLobby.Count; i++)
             {
-                if ((ulong)OwnerClientId != _playerRolesInLobby[i].ClientId)
+                if (OwnerClientId != _playerRolesInLobby[i].ClientId)
                 {
                     otherClientIds.Add(_playerRolesInLobby[i].ClientId);
                 }
