@@ -27,7 +27,7 @@ namespace Managers
         /// Maps a player's WhoAmI value to that player's body layer name. Head layers are named
         /// inline below.
         /// </summary>
-        private Dictionary<string, string> masks = new()
+        private Dictionary<string, string> bodyLayers = new()
         {
             { "KnightPlayer1", "KnightBody1" },
             { "KnightPlayer2", "KnightBody2" },
@@ -101,19 +101,19 @@ namespace Managers
                     switch (item.GetComponent<PlayerManager>().WhoAmI)
                     {
                         case "KnightPlayer1":
-                            HideLayer(masks["KnightPlayer1"]);
+                            HideLayer(bodyLayers["KnightPlayer1"]);
                             HideLayer("KnightHead1");
                             break;
                         case "KnightPlayer2":
-                            HideLayer(masks["KnightPlayer2"]);
+                            HideLayer(bodyLayers["KnightPlayer2"]);
                             HideLayer("KnightHead2");
                             break;
                         case "PriestPlayer1":
-                            HideLayer(masks["PriestPlayer1"]);
+                            HideLayer(bodyLayers["PriestPlayer1"]);
                             HideLayer("PriestHead1");
                             break;
                         case "PriestPlayer2":
-                            HideLayer(masks["PriestPlayer2"]);
+                            HideLayer(bodyLayers["PriestPlayer2"]);
                             HideLayer("PriestHead2");
                             break;
                     }
@@ -141,19 +141,19 @@ namespace Managers
                     switch (item.GetComponent<PlayerManager>().WhoAmI)
                     {
                         case "KnightPlayer1":
-                            ShowLayer(masks["KnightPlayer1"]);
+                            ShowLayer(bodyLayers["KnightPlayer1"]);
                             ShowLayer("KnightHead1");
                             break;
                         case "KnightPlayer2":
-                            ShowLayer(masks["KnightPlayer2"]);
+                            ShowLayer(bodyLayers["KnightPlayer2"]);
                             ShowLayer("KnightHead2");
                             break;
                         case "PriestPlayer1":
-                            ShowLayer(masks["PriestPlayer1"]);
+                            ShowLayer(bodyLayers["PriestPlayer1"]);
                             ShowLayer("PriestHead1");
                             break;
                         case "PriestPlayer2":
-                            ShowLayer(masks["PriestPlayer2"]);
+                            ShowLayer(bodyLayers["PriestPlayer2"]);
                             ShowLayer("PriestHead2");
                             break;
                     }
@@ -180,19 +180,19 @@ namespace Managers
                     switch (item.GetComponent<PlayerManager>().WhoAmI)
                     {
                         case "KnightPlayer1":
-                            HideLayer(masks["KnightPlayer1"]);
+                            HideLayer(bodyLayers["KnightPlayer1"]);
                             HideLayer("KnightHead1");
                             break;
                         case "KnightPlayer2":
-                            HideLayer(masks["KnightPlayer2"]);
+                            HideLayer(bodyLayers["KnightPlayer2"]);
                             HideLayer("KnightHead2");
                             break;
                         case "PriestPlayer1":
-                            HideLayer(masks["PriestPlayer1"]);
+                            HideLayer(bodyLayers["PriestPlayer1"]);
                             HideLayer("PriestHead1");
                             break;
                         case "PriestPlayer2":
-                            HideLayer(masks["PriestPlayer2"]);
+                            HideLayer(bodyLayers["PriestPlayer2"]);
                             HideLayer("PriestHead2");
                             break;
                     }
@@ -203,19 +203,19 @@ namespace Managers
         {
             // NameToLayer returns -1 for an unknown name. C# masks shift counts to five bits, so 1
             // << -1 sets bit 31.
-            int layerMask = LayerMask.NameToLayer(layerName);
+            int layer = LayerMask.NameToLayer(layerName);
             // Sets the layer's bit in the camera's culling mask. For example, layer 8 gives 1 << 8
             // = 256.
-            _mainCamera.cullingMask |= (1 << layerMask); // Bitwise OR to include the layer mask
+            _mainCamera.cullingMask |= (1 << layer); // Bitwise OR to include the layer mask
             
         }
 
         // Method to hide a specific layer
         public void HideLayer(string layerName)
         {
-            int layerMask = LayerMask.NameToLayer(layerName);
+            int layer = LayerMask.NameToLayer(layerName);
             // Clears only that layer's bit and leaves all other layers as they were.
-            _mainCamera.cullingMask &= ~(1 << layerMask); // Bitwise AND with the inverse of the layer mask
+            _mainCamera.cullingMask &= ~(1 << layer); // Bitwise AND with the inverse of the layer mask
         }
     }
 }
