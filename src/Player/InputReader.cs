@@ -17,8 +17,8 @@ namespace Player
         public event Action<Vector2> OnLookEvent;
         public event Action<bool> OnSprintPressedEvent;
         public event Action<bool> OnJumpPressedEvent;
-        public event Action<bool> OnAttckPressedEvent;
-        public event Action<bool> OnLightAttckPressedEvent;
+        public event Action<bool> OnAttackPressedEvent;
+        public event Action<bool> OnLightAttackPressedEvent;
         public event Action<bool> OnInteractPressedEvent;
 
         private void OnEnable()
@@ -51,11 +51,11 @@ namespace Player
         {
             if (context.performed)
             {
-                OnAttckPressedEvent?.Invoke(true);
+                OnAttackPressedEvent?.Invoke(true);
             }
             else if (context.canceled)
             {
-                OnAttckPressedEvent?.Invoke(false);
+                OnAttackPressedEvent?.Invoke(false);
             }
         }
 
@@ -63,11 +63,11 @@ namespace Player
         {
             if (context.performed)
             {
-                OnLightAttckPressedEvent?.Invoke(true);
+                OnLightAttackPressedEvent?.Invoke(true);
             }
             else if (context.canceled)
             {
-                OnLightAttckPressedEvent?.Invoke(false);
+                OnLightAttackPressedEvent?.Invoke(false);
             }
         }
 

@@ -44,8 +44,8 @@ namespace Player
             inputReader.OnLookEvent += Look;
             inputReader.OnSprintPressedEvent += Sprint;
             inputReader.OnJumpPressedEvent += Jump;
-            inputReader.OnAttckPressedEvent += Attack;
-            inputReader.OnLightAttckPressedEvent += LightAttack;
+            inputReader.OnAttackPressedEvent += Attack;
+            inputReader.OnLightAttackPressedEvent += LightAttack;
             inputReader.OnInteractPressedEvent += Interact;
             OnMaskBroken.OnEventRaised += MaskBroken;
             OnMaskRestored.OnEventRaised += MaskRestored;
@@ -57,8 +57,8 @@ namespace Player
             inputReader.OnLookEvent -= Look;
             inputReader.OnSprintPressedEvent -= Sprint;
             inputReader.OnJumpPressedEvent -= Jump;
-            inputReader.OnAttckPressedEvent -= Attack;
-            inputReader.OnLightAttckPressedEvent -= LightAttack;
+            inputReader.OnAttackPressedEvent -= Attack;
+            inputReader.OnLightAttackPressedEvent -= LightAttack;
             inputReader.OnInteractPressedEvent -= Interact;
             OnMaskBroken.OnEventRaised -= MaskBroken;
             OnMaskRestored.OnEventRaised -= MaskRestored;
