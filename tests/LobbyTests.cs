@@ -87,7 +87,7 @@ namespace Tests
         {
             var group = new ScenesGroupLoading("Group", "One", "Two");
             string completed = null;
-            group.OnScenesLoadingCompletition += name => completed = name;
+            group.OnScenesLoadingCompletion += name => completed = name;
             group.SceneLoaded("One");
             group.SceneLoaded("Unknown");
             Assert.Null(completed);

@@ -53,7 +53,7 @@ namespace Infrastructure
         private void EnqueueAndStart(string scenesGroupName, params Tuple<string, LoadSceneMode>[] sceneNames)
         {
             _currentScenesGroupLoading = new ScenesGroupLoading(scenesGroupName, sceneNames);
-            _currentScenesGroupLoading.OnScenesLoadingCompletition += ScenesLoadingCompletition;
+            _currentScenesGroupLoading.OnScenesLoadingCompletion += ScenesLoadingCompletion;
             
             foreach (var sceneName in sceneNames)
                 _queue.Enqueue(sceneName);
@@ -105,9 +105,9 @@ namespace Infrastructure
             TryStartNext();
         }
 
-        private void ScenesLoadingCompletition(string scenesGroupName)
+        private void ScenesLoadingCompletion(string scenesGroupName)
         {
-            _currentScenesGroupLoading.OnScenesLoadingCompletition -= ScenesLoadingCompletition;
+            _currentScenesGroupLoading.OnScenesLoadingCompletion -= ScenesLoadingCompletion;
             _currentScenesGroupLoading = null;
 
             if (scenesGroupName == ScenesConstants.InGameScenesGroup)

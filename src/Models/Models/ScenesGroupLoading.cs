@@ -6,12 +6,12 @@ namespace Models.Models
 {
 
 /// <summary>
-/// Raises OnScenesLoadingCompletition once every listed scene has been reported loaded.
+/// Raises OnScenesLoadingCompletion once every listed scene has been reported loaded.
 /// </summary>
 public class ScenesGroupLoading
 {
     private string _scenesGroupName;
-    public event Action<string> OnScenesLoadingCompletition;
+    public event Action<string> OnScenesLoadingCompletion;
 
     private List<SceneLoadedItem> _scenesLoaded = new();
 
@@ -44,11 +44,11 @@ public class ScenesGroupLoading
         if (sceneLoadedItem != null)
         {
             sceneLoadedItem.IsLoaded = true;
-            TryNotifyScenesLoadingCompletition();
+            TryNotifyScenesLoadingCompletion();
         }
     }
 
-    private void TryNotifyScenesLoadingCompletition()
+    private void TryNotifyScenesLoadingCompletion()
     {
         if (_scenesLoaded != null)
         {
@@ -58,7 +58,7 @@ public class ScenesGroupLoading
             if (allScenesLoaded)
             {
                 // A repeated report after completion raises the event again.
-                OnScenesLoadingCompletition?.Invoke(_scenesGroupName);
+                OnScenesLoadingCompletion?.Invoke(_scenesGroupName);
             }
         }
     }
