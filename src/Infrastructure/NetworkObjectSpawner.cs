@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Constants;
 using Enums;
 using Models;
 using Unity.Netcode;
@@ -151,26 +152,21 @@ namespace Infrastructure
             string prefabName = string.Empty;
             if (playerRole == PlayerRole.KNIGHT)
             {
-                prefabName = team == GameTeam.A ? "KnightPlayer1" : "KnightPlayer2";
+                prefabName = team == GameTeam.A ? PrefabsNamesConstants.KnightPlayer1 : PrefabsNamesConstants.KnightPlayer2;
             }
             else
             {
-                prefabName = team == GameTeam.A ? "PriestPlayer1" : "PriestPlayer2";
+                prefabName = team == GameTeam.A ? PrefabsNamesConstants.PriestPlayer1 : PrefabsNamesConstants.PriestPlayer2;
             }
 
             Vector3 spawnPosition = Player.PlayerSpawnPointsHelper.Instance.GetMySpawnPoint(team, playerRole);
 
-            SpawnRequest request = new()
-            {
-                prefabName = prefabName, position = spawnPosition, rotation = Quaternion.identity, visibility = SpawnVisibility.Global, requesterId = requesterId
-            };
-            
-            GameObject prefab = scriptableObject.PrefabList.FirstOrDefault(item => item.Prefab.name == request.prefabName)?.Prefab;
+            GameObject prefab = scriptableObject.PrefabList.FirstOrDefault(item => item.Prefab.name == prefabName)?.Prefab;
             
             NetworkManager.Singleton.SpawnManager.InstantiateAndSpawn(prefab?.GetComponent<NetworkObject>(),
-                request.requesterId, destroyWithScene: true, isPlayerObject: true, position: request.position, rotation: request.rotation);
+                requesterId, destroyWithScene: true, isPlayerObject: true, position: spawnPosition, rotation: Quaternion.identity);
             
-            Debug.Log($"Player {request.requesterId} spawned at position: {spawnPosition}");
+            Debug.Log($"Player {requesterId} spawned at position: {spawnPosition}");
         }
 
         private void HandleSpawnRequest(SpawnRequest request)
