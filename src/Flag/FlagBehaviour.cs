@@ -1,3 +1,4 @@
+using Constants;
 using Enums;
 using Managers;
 using Player;
@@ -37,7 +38,7 @@ namespace Flag
         private void OnTriggerEnter(Collider other)
         {
             Debug.Log("trigger flag: " + other.tag);
-            if (other.tag != "Player") return;
+            if (other.tag != TagsConstants.PlayerTag) return;
             
             if (_gameManager.GetTeamByClientId(other.GetComponent<NetworkObject>().OwnerClientId) != flagTeam)
             {

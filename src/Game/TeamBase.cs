@@ -1,3 +1,4 @@
+using Constants;
 using Enums;
 using Managers;
 using Player;
@@ -22,7 +23,7 @@ namespace Game
         private void OnTriggerEnter(Collider other)
         {
             Debug.Log("trigger base team: " + other.tag);
-            if (other.tag != "Player") return;
+            if (other.tag != TagsConstants.PlayerTag) return;
             var flagCarry = other.GetComponent<FlagCarry>();
             var isPlayerHasFlag = flagCarry != null && flagCarry.playerHasFlag;
             

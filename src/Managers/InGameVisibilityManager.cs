@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Constants;
 using Enums;
 using Player;
 using ScriptableObjects.Events;
@@ -79,7 +80,7 @@ namespace Managers
         public void HideEveryone(bool exceptMyTeam = false)
         {
             
-            GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
+            GameObject[] players = GameObject.FindGameObjectsWithTag(TagsConstants.PlayerTag);
             Debug.Log(string.Format("Hide players count: {0}", players.Length));
 
             foreach (var item in players)
@@ -124,7 +125,7 @@ namespace Managers
         private void MaskIsPutOn()
         {
             Debug.Log("Show players FOR MASK ON");
-            GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
+            GameObject[] players = GameObject.FindGameObjectsWithTag(TagsConstants.PlayerTag);
             
             Debug.Log(string.Format("Show players count FOR MASK ON with tag player: {0}", players.Count()));
 
@@ -164,7 +165,7 @@ namespace Managers
         {
             Debug.Log("Hide players FOR MASK OFF");
             
-            GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
+            GameObject[] players = GameObject.FindGameObjectsWithTag(TagsConstants.PlayerTag);
             
             Debug.Log(string.Format("Hide players count FOR MASK OFF with tag player: {0}", players.Count()));
 

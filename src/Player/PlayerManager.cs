@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using Constants;
 using Enums;
 using Infrastructure;
 using Managers;
@@ -61,7 +62,7 @@ namespace Player
             _hud = FindFirstObjectByType<HUD>();
             // Reuses a HUD already in the scene, so a second local setup does not spawn a
             // duplicate.
-            if(_hud == null) _hud = NetworkObjectSpawner.Instance.RequestSpawnLocal("HUD").GetComponent<HUD>();
+            if(_hud == null) _hud = NetworkObjectSpawner.Instance.RequestSpawnLocal(PrefabsNamesConstants.HUD).GetComponent<HUD>();
             OnPlayerRespawn.OnEventRaised += GameStartingAfterRespawn;
             NetworkObjectSpawner.Instance.OnObjectSpawned += GetSpawnedObjects;
             OnGameStart.OnEventRaised += GameStarting;
